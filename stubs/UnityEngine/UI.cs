@@ -1,0 +1,25 @@
+// Stands in for Unity's UI, which these machines lack: the values that the game's scripts set. Nothing is drawn.
+namespace UnityEngine.UI
+{
+    public class Slider : Component
+    {
+        float shown;
+        public float minValue = 0.0f, maxValue = 1.0f;
+
+        public float value
+        {
+            get => shown;
+            set => shown = System.Math.Clamp(value, minValue, maxValue);
+        }
+    }
+
+    public class Image : Component
+    {
+        public Color color;
+    }
+
+    public class Text : Component
+    {
+        public string text = string.Empty;
+    }
+}
