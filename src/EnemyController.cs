@@ -44,6 +44,7 @@ public class EnemyController : MonoBehaviour
 
     public void ReStart()
     {
+        theta = Mathf.PI / 9.0f;
         rigidbody.position = new Vector3(Mathf.Sin(theta), -Mathf.Cos(theta), 0.0f) * L + new Vector3(0, 0, 5.0f); //デカルト座標系に変換して、原点からの座標に変更
         canMove = true;
     }

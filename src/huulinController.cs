@@ -44,6 +44,7 @@ public class huulinController : MonoBehaviour
 
     public void ReStart()
     {
+        theta = Mathf.PI / 9.0f;
         canMove = true;
         Start();
     }
