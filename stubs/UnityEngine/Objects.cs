@@ -64,7 +64,6 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
         public string tag => gameObject.tag;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
 
     public class Transform : Component

@@ -4,12 +4,13 @@ namespace UnityEngine.UI
     public class Slider : Component
     {
         float shown;
-        public float minValue = 0.0f, maxValue = 1.0f;
+        public float maxValue = 1.0f;
 
+        // As Unity's, from 0 (the least value, left as it is in the scene) to maxValue.
         public float value
         {
             get => shown;
-            set => shown = System.Math.Clamp(value, minValue, maxValue);
+            set => shown = System.Math.Clamp(value, 0.0f, maxValue);
         }
     }
 
