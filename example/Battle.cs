@@ -68,7 +68,7 @@ public static class Battle
     {
         foreach (PropertyInfo field in fields.GetType().GetProperties())
         {
-            typeof(T).GetField(field.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(script, field.GetValue(fields));
+            Member(script, field.Name).SetValue(script, field.GetValue(fields));
         }
         return script;
     }
@@ -186,6 +186,8 @@ public static class Battle
             + $"  rain doll {Field<EnemyController>(Manager, "enemyController").transform.position}";
     }
 
-    public static T Field<T>(object script, string name) =>
-        (T)script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(script);
+    public static T Field<T>(object script, string name) => (T)Member(script, name).GetValue(script);
+
+    static FieldInfo Member(object script, string name) =>
+        script.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 }
