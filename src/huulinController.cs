@@ -17,7 +17,7 @@ public class huulinController : MonoBehaviour
 
     [SerializeField] float L = 8.0f;                  //自分が原点からどれだけ離れているか
     public float speed = 1.0f;
-    float gravity = Physics.gravity.magnitude * 4.0f; //重力加速度の大きさ
+    float gravity;                                    //重力加速度の大きさ
 
     float theta = Mathf.PI / 9.0f;　//Rigidbodyが原点から見てどのくらいの角度ずれているのか 初期値20°
     [SerializeField] float maxAngle = 40.0f, minAngle = 3.0f;     //角度の最大値、最小値を指定
@@ -29,6 +29,7 @@ public class huulinController : MonoBehaviour
         rigidbody = GetComponent<Rigidbody>();
 
         mass = rigidbody.mass; //重さを変数massにコピー
+        gravity = Physics.gravity.magnitude * 4.0f;
 
         /*rigidbodyの位置を、(半径L, 角度20°)の代わりに、直交座標(x, y)で得る。
           */

@@ -53,7 +53,11 @@ public class BattleTests
         for (int frame = 0; frame < 140; frame++)
         {
             Run(0.02f);
-            Assert.InRange(enemy.position.magnitude, 4.5f, 11.5f);
+            // On its plane at depth 5, L from the axis.
+            float L = Field<float>(Enemy(manager), "L");
+            Assert.InRange(L, 4.5f, 11.5f);
+            Assert.Equal(L, new Vector3(enemy.position.x, enemy.position.y, 0).magnitude, 1e-4f);
+            Assert.Equal(5, enemy.position.z);
             left |= enemy.position.x < -0.5f && enemy.rotation.z < 0;
             right |= enemy.position.x > 0.5f && enemy.rotation.z > 0;
         }
