@@ -467,8 +467,8 @@ public class NewGameManager : MonoBehaviour
             bgm.Play();
             for (int i = 1; i < 51; i++)
             {
-                ameMaterial.SetFloat("_Exposure", (float)i / 50.0f);
-                bgm.volume = (float)i / 50.0f * 0.01f;
+                ameMaterial.SetFloat("_Exposure", i / 50.0f);
+                bgm.volume = i / 50.0f * 0.01f;
                 yield return new WaitForSeconds(0.1f);
             }
             child.SetActive(true);
@@ -509,8 +509,8 @@ public class NewGameManager : MonoBehaviour
             bgm.Play();
             for (int i = 1; i < 51; i++)
             {
-                hareMaterial.SetFloat("_Exposure", (float)i / 50.0f);
-                bgm.volume = (float)i / 50.0f * 1.0f;
+                hareMaterial.SetFloat("_Exposure", i / 50.0f);
+                bgm.volume = i / 50.0f * 1.0f;
                 yield return new WaitForSeconds(0.1f);
             }
             child.SetActive(true);
